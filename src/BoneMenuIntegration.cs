@@ -1,0 +1,249 @@
+using BoneLib.BoneMenu;
+using MelonLoader;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace MapCopyrightSilencer
+{
+    internal static class BoneMenuIntegration
+    {
+        private static Page _mainPage;
+        private static Page _audioListPage;
+        private static Page _blacklistPage;
+        private static readonly List<Page> _audioItemSubPages = new List<Page>();
+        private static readonly List<Page> _blacklistItemSubPages = new List<Page>();
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void SetupMenu()
+        {
+            _mainPage = Page.Root.CreatePage("Copyright Silencer", new Color(0.95f, 0.25f, 0.25f));
+
+            _mainPage.CreateBool("Mod Enabled", Color.white, ModConfig.Enabled.Value, new Action<bool>((bool val) =>
+            {
+                ModConfig.Enabled.Value = val;
+                ModConfig.PrefCategory.SaveToFile();
+
+                if (!val)
+                {
+                    AudioSilencer.RestoreAll();
+                }
+                else
+                {
+                    AudioSilencer.SweepScene();
+                }
+                RefreshAudioListPage();
+            }));
+
+            _mainPage.CreateFunction("Panic: Mute All Audio", Color.red, new Action(() =>
+            {
+                AudioSilencer.PanicMuteAll();
+                RefreshAudioListPage();
+            }));
+
+            _mainPage.CreateFunction("Unmute All Audio", Color.green, new Action(() =>
+            {
+                AudioSilencer.RestoreAll();
+                RefreshAudioListPage();
+            }));
+
+            _audioListPage = _mainPage.CreatePage("Sounds On Map", Color.cyan);
+            _blacklistPage = _mainPage.CreatePage("Blacklist", Color.yellow);
+
+            RefreshAudioListPage();
+            RefreshBlacklistPage();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void ClearAudioList()
+        {
+            if (_audioListPage == null)
+                return;
+
+            foreach (var p in _audioItemSubPages)
+            {
+                try
+                {
+                    Menu.DestroyPage(p);
+                }
+                catch
+                {
+                }
+            }
+            _audioItemSubPages.Clear();
+            _audioListPage.RemoveAll();
+
+            _audioListPage.CreateFunction("(Loading map sounds...)", Color.gray, new Action(() => { }));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void RefreshAudioListPage()
+        {
+            if (_audioListPage == null)
+                return;
+
+            // Clear previous items subpages and actions in _audioListPage first
+            foreach (var p in _audioItemSubPages)
+            {
+                try
+                {
+                    Menu.DestroyPage(p);
+                }
+                catch
+                {
+                }
+            }
+            _audioItemSubPages.Clear();
+            _audioListPage.RemoveAll();
+
+            _audioListPage.CreateFunction("Refresh Sounds List", Color.green, new Action(() =>
+            {
+                AudioSilencer.SweepScene();
+                RefreshAudioListPage();
+            }));
+
+            _audioListPage.CreateFunction("Unmute All Audio", Color.yellow, new Action(() =>
+            {
+                AudioSilencer.RestoreAll();
+                RefreshAudioListPage();
+            }));
+
+            AudioSilencer.PurgeInvalidSources();
+
+            var sourcesToShow = AudioSilencer.DetectedSources
+                .Where(t => AudioSilencer.IsSourceValid(t.Source) && (t.IsMuted || t.Duration > 0.5f || t.Source.isPlaying))
+                .OrderByDescending(t => t.IsMuted)
+                .ThenByDescending(t => t.Duration)
+                .ToList();
+
+            if (sourcesToShow.Count == 0)
+            {
+                _audioListPage.CreateFunction("(No sounds detected on map)", Color.gray, new Action(() => { }));
+                return;
+            }
+
+            int count = 0;
+            foreach (var item in sourcesToShow)
+            {
+                if (count++ >= 25) // Limit to prevent lag
+                    break;
+
+                TrackedAudio localItem = item;
+
+                if (!AudioSilencer.IsSourceValid(localItem.Source))
+                    continue;
+
+                string status = localItem.IsMuted ? "[MUTED]" : (localItem.Source != null && localItem.Source.isPlaying ? "[PLAYING]" : "[PAUSED]");
+                string displayName = !string.IsNullOrEmpty(localItem.ClipName) && localItem.ClipName != "(stream / unknown)" && localItem.ClipName != "(no clip)"
+                    ? localItem.ClipName
+                    : localItem.ObjectName;
+
+                string lengthStr = localItem.Duration > 0 ? $" ({Math.Round(localItem.Duration)}s)" : "";
+                string buttonLabel = $"{status} {displayName}{lengthStr}";
+
+                Color btnColor = localItem.IsMuted ? Color.red : (localItem.Source != null && localItem.Source.isPlaying ? Color.green : Color.white);
+
+                Page itemPage = _audioListPage.CreatePage(buttonLabel, btnColor);
+                _audioItemSubPages.Add(itemPage);
+
+                itemPage.CreateFunction(localItem.IsMuted ? "Unmute Sound" : "Mute Sound", Color.yellow, new Action(() =>
+                {
+                    if (AudioSilencer.IsSourceValid(localItem.Source))
+                    {
+                        if (localItem.IsMuted)
+                        {
+                            AudioSilencer.UnmuteSource(localItem.Source);
+                        }
+                        else
+                        {
+                            AudioSilencer.SilenceSource(localItem.Source, "Manual BoneMenu Mute");
+                        }
+                        RefreshAudioListPage();
+                    }
+                }));
+
+                string blackcandidate = !string.IsNullOrEmpty(localItem.ClipName) && localItem.ClipName != "(stream / unknown)" && localItem.ClipName != "(no clip)"
+                    ? localItem.ClipName
+                    : localItem.ObjectName;
+
+                if (!string.IsNullOrEmpty(blackcandidate))
+                {
+                    itemPage.CreateFunction($"Add '{blackcandidate}' to Blacklist", Color.red, new Action(() =>
+                    {
+                        ModConfig.AddToBlacklist(blackcandidate);
+                        if (AudioSilencer.IsSourceValid(localItem.Source))
+                        {
+                            AudioSilencer.SilenceSource(localItem.Source, "Added to blacklist");
+                        }
+                        RefreshAudioListPage();
+                        RefreshBlacklistPage();
+                    }));
+                }
+
+                if (!string.IsNullOrEmpty(localItem.ObjectName))
+                {
+                    itemPage.CreateFunction($"Object: {localItem.ObjectName}", Color.gray, new Action(() => { }));
+                }
+
+                if (localItem.Duration > 0)
+                {
+                    itemPage.CreateFunction($"Length: {Math.Round(localItem.Duration, 1)}s", Color.gray, new Action(() => { }));
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void RefreshBlacklistPage()
+        {
+            if (_blacklistPage == null)
+                return;
+
+            // Clear previous items subpages and actions in _blacklistPage first
+            foreach (var p in _blacklistItemSubPages)
+            {
+                try
+                {
+                    Menu.DestroyPage(p);
+                }
+                catch
+                {
+                }
+            }
+            _blacklistItemSubPages.Clear();
+            _blacklistPage.RemoveAll();
+
+            _blacklistPage.CreateFunction("Refresh List", Color.green, new Action(() =>
+            {
+                RefreshBlacklistPage();
+            }));
+
+            _blacklistPage.CreateFunction("Reload From File", Color.cyan, new Action(() =>
+            {
+                ModConfig.ReloadKeywords();
+                AudioSilencer.SweepScene();
+                RefreshBlacklistPage();
+                RefreshAudioListPage();
+            }));
+
+            var sortedKeywords = ModConfig.BlacklistKeywords.OrderBy(k => k).ToList();
+            _blacklistPage.CreateFunction($"Blacklisted Keywords: {sortedKeywords.Count}", Color.yellow, new Action(() => { }));
+
+            foreach (string kw in sortedKeywords)
+            {
+                string localKeyword = kw;
+                Page itemPage = _blacklistPage.CreatePage(localKeyword, Color.white);
+                _blacklistItemSubPages.Add(itemPage);
+
+                itemPage.CreateFunction($"Remove '{localKeyword}' From Blacklist", Color.red, new Action(() =>
+                {
+                    ModConfig.RemoveFromBlacklist(localKeyword);
+                    RefreshBlacklistPage();
+                    AudioSilencer.SweepScene();
+                    RefreshAudioListPage();
+                }));
+            }
+        }
+    }
+}
