@@ -28,7 +28,7 @@ namespace MapCopyrightSilencer
         public float OriginalVolume { get; set; } = 1f;
     }
 
-    public static class AudioSilencer
+    public static partial class AudioSilencer
     {
         private static readonly HashSet<int> SilencedInstanceIds = new HashSet<int>();
         public static readonly List<TrackedAudio> DetectedSources = new List<TrackedAudio>();
@@ -67,6 +67,7 @@ namespace MapCopyrightSilencer
         public static void ResetForNewLevel()
         {
             SilencedInstanceIds.Clear();
+            NotifiedClipNames.Clear();
             DetectedSources.Clear();
             MelonLogger.Msg("[MapCopyrightSilencer] Cleared all audio sources for new level.");
         }
@@ -114,6 +115,12 @@ namespace MapCopyrightSilencer
                 {
                     SilencedInstanceIds.Add(instanceId);
                     MelonLogger.Msg($"[MapCopyrightSilencer] Silenced: '{goName}' | Clip: '{clipName}' ({Math.Round(length, 1)}s) -> Reason: {reason}");
+
+                    if (ModConfig.ShowNotifications.Value && !NotifiedClipNames.Contains(clipName))
+                    {
+                        NotifiedClipNames.Add(clipName);
+                        SendNotification(clipName, length);
+                    }
                 }
             }
             catch (Exception ex)
@@ -314,6 +321,7 @@ namespace MapCopyrightSilencer
                         count++;
                     }
                     MelonLogger.Msg($"[MapCopyrightSilencer] PANIC: Force-muted {count} AudioSources!");
+                    SendNotification("PANIC ACTIVATED", 0f, "Force-muted all scene audio!");
                 }
 
                 SweepRadios();
