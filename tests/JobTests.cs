@@ -77,10 +77,11 @@ namespace MapCopyrightSilencer.Tests
         [Fact]
         public void Radios_SilencedAtStart_PressSwallowed_UnlessMuteRadiosOff()
         {
-            Run("radio Props/Radio tune 20", "trigger Props/Radio");
+            Run("radio Props/Radio tune 20");
             var radio = Program.Find<RadioPlayer>("Props/Radio");
             Assert.Equal(new[] { 0f, 0f, 0f }, new[] { radio.mainVolume, radio.announcementVolume, radio.cashedBaseVolume });
             Assert.True(radio.mainAP.source.mute);
+            Run("trigger Props/Radio");
             Assert.True(radio.mainAP.source.isPlaying);
 
             ModConfig.MuteRadios.Value = false;
