@@ -94,14 +94,14 @@ namespace BoneLib.BoneMenu
     /// <summary>A page is also the element that links it from its parent page.</summary>
     public class Page : Element
     {
+        private Page _parent;
+
         private Page(string name, Color color, Page parent) : base(name, color)
         {
-            Parent = parent;
+            _parent = parent;
         }
 
         public static Page Root { get; } = new Page("Root", Color.white, null);
-
-        public Page Parent { get; private set; }
 
         public List<Element> Elements { get; } = new List<Element>();
 
@@ -132,8 +132,8 @@ namespace BoneLib.BoneMenu
 
         internal void Unlink()
         {
-            Parent?.Elements.Remove(this);
-            Parent = null;
+            _parent?.Elements.Remove(this);
+            _parent = null;
         }
 
         private T Add<T>(T element) where T : Element
