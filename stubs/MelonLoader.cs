@@ -88,11 +88,13 @@ namespace MelonLoader
     public class MelonPreferences_Category
     {
         private readonly List<MelonPreferences_Entry> _entries = new List<MelonPreferences_Entry>();
+        private readonly TomlTable _saved;
 
         internal MelonPreferences_Category(string identifier, string displayName)
         {
             Identifier = identifier;
             DisplayName = displayName;
+            _saved = MelonPreferences.ReadFile().TryGetValue(identifier, out TomlValue table) ? table as TomlTable : null;
         }
 
         public string Identifier { get; }
@@ -102,8 +104,7 @@ namespace MelonLoader
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T defaultValue, string displayName, string description)
         {
             var entry = new MelonPreferences_Entry<T>(identifier, description) { Value = defaultValue };
-            if (MelonPreferences.ReadFile().TryGetValue(Identifier, out TomlValue table) && table is TomlTable saved &&
-                saved.TryGetValue(identifier, out TomlValue value))
+            if (_saved != null && _saved.TryGetValue(identifier, out TomlValue value))
             {
                 entry.Value = TomletMain.To<T>(value);
             }
