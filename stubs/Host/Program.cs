@@ -65,8 +65,9 @@ namespace Host
                         LoadLevel(args[1], args.Length > 2 ? string.Join(" ", args.Skip(2)) : args[1]);
                         break;
                     case "source":
+                        var clip = new AudioClip(args[2], ParseFloat(args[3]));
                         var source = MakeObject(args[1]).AddComponent<AudioSource>();
-                        source.clip = new AudioClip(args[2], ParseFloat(args[3]));
+                        source.clip = clip;
                         source.volume = args.Length > 4 ? ParseFloat(args[4]) : 1f;
                         source.isPlaying = true;
                         break;
@@ -101,7 +102,7 @@ namespace Host
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"'{line.Trim()}' failed: {ex.Message}");
+                Console.WriteLine($"'{line.Trim()}' failed: {(ex is IndexOutOfRangeException ? "an argument is missing" : ex.Message)}");
             }
         }
 
