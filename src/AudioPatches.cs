@@ -52,9 +52,9 @@ namespace MapCopyrightSilencer
         /// The delayed and scheduled variants reuse the same decision; their time arguments are not
         /// inspected.
         /// </summary>
-        [HarmonyPatch(typeof(AudioSource), "Play", new Type[] { typeof(double) })]
+        [HarmonyPatch(typeof(AudioSource), "Play", new Type[] { typeof(ulong) })]
         [HarmonyPrefix]
-        public static bool Prefix_AudioSource_Play_Double(AudioSource __instance)
+        public static bool Prefix_AudioSource_Play_Ulong(AudioSource __instance)
         {
             return Prefix_AudioSource_Play(__instance);
         }

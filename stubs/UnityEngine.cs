@@ -149,7 +149,7 @@ namespace UnityEngine
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Play(double delay)
+        public void Play(ulong delay)
         {
             isPlaying = true;
         }

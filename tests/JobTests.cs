@@ -47,7 +47,7 @@ namespace MapCopyrightSilencer.Tests
         [Fact]
         public void PlayHooks_LeaveMutedSourceSilent_OrStopAndSkipPlay()
         {
-            foreach (string variant in new[] { "", "double", "delayed", "scheduled" })
+            foreach (string variant in new[] { "", "ulong", "delayed", "scheduled" })
             {
                 Run($"source Music/{variant}X song_{variant} 100 0.8", $"play Music/{variant}X {variant}");
                 Assert.True(Source($"Music/{variant}X").mute);

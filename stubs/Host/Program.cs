@@ -131,8 +131,8 @@ namespace Host
                 case "":
                     source.Play();
                     break;
-                case "double":
-                    source.Play(0d);
+                case "ulong":
+                    source.Play(0UL);
                     break;
                 case "delayed":
                     source.PlayDelayed(0f);
