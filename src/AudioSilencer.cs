@@ -384,8 +384,9 @@ namespace MapCopyrightSilencer
 
         /// <summary>
         /// Updates the entry with the same instance id in place, keeping its first OriginalVolume,
-        /// or else appends one. With 61 entries the oldest is dropped first, so the list never
-        /// grows past 61. A volume at or below 0.001 is recorded as 1.
+        /// or else appends one. With 61 entries the oldest unmuted one is dropped first (the oldest
+        /// of all when every entry is muted), so the list never grows past 61 and muted sources keep
+        /// the volume to restore. A volume at or below 0.001 is recorded as 1.
         /// </summary>
         private static void UpdateTrackedAudio(AudioSource source, string clipName, string goName, float length, bool isMuted)
         {
@@ -402,7 +403,8 @@ namespace MapCopyrightSilencer
             {
                 if (DetectedSources.Count > 60)
                 {
-                    DetectedSources.RemoveAt(0);
+                    int oldestUnmuted = DetectedSources.FindIndex(t => !t.IsMuted);
+                    DetectedSources.RemoveAt(oldestUnmuted >= 0 ? oldestUnmuted : 0);
                 }
 
                 DetectedSources.Add(new TrackedAudio
