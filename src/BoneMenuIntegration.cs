@@ -164,15 +164,15 @@ namespace MapCopyrightSilencer
                     }
                 }));
 
-                string blackcandidate = !string.IsNullOrEmpty(localItem.ClipName) && localItem.ClipName != "(stream / unknown)" && localItem.ClipName != "(no clip)"
+                string blacklistCandidate = !string.IsNullOrEmpty(localItem.ClipName) && localItem.ClipName != "(stream / unknown)" && localItem.ClipName != "(no clip)"
                     ? localItem.ClipName
                     : localItem.ObjectName;
 
-                if (!string.IsNullOrEmpty(blackcandidate))
+                if (!string.IsNullOrEmpty(blacklistCandidate))
                 {
-                    itemPage.CreateFunction($"Add '{blackcandidate}' to Blacklist", Color.red, new Action(() =>
+                    itemPage.CreateFunction($"Add '{blacklistCandidate}' to Blacklist", Color.red, new Action(() =>
                     {
-                        ModConfig.AddToBlacklist(blackcandidate);
+                        ModConfig.AddToBlacklist(blacklistCandidate);
                         if (AudioSilencer.IsSourceValid(localItem.Source))
                         {
                             AudioSilencer.SilenceSource(localItem.Source, "Added to blacklist");
