@@ -130,66 +130,64 @@ namespace MapCopyrightSilencer
                 if (count++ >= 25) // Limit to prevent lag
                     break;
 
-                TrackedAudio localItem = item;
-
-                if (!AudioSilencer.IsSourceValid(localItem.Source))
+                if (!AudioSilencer.IsSourceValid(item.Source))
                     continue;
 
-                string status = localItem.IsMuted ? "[MUTED]" : (localItem.Source != null && localItem.Source.isPlaying ? "[PLAYING]" : "[PAUSED]");
-                string displayName = !string.IsNullOrEmpty(localItem.ClipName) && localItem.ClipName != "(stream / unknown)" && localItem.ClipName != "(no clip)"
-                    ? localItem.ClipName
-                    : localItem.ObjectName;
+                string status = item.IsMuted ? "[MUTED]" : (item.Source != null && item.Source.isPlaying ? "[PLAYING]" : "[PAUSED]");
+                string displayName = !string.IsNullOrEmpty(item.ClipName) && item.ClipName != "(stream / unknown)" && item.ClipName != "(no clip)"
+                    ? item.ClipName
+                    : item.ObjectName;
 
-                string lengthStr = localItem.Duration > 0 ? $" ({Math.Round(localItem.Duration)}s)" : "";
+                string lengthStr = item.Duration > 0 ? $" ({Math.Round(item.Duration)}s)" : "";
                 string buttonLabel = $"{status} {displayName}{lengthStr}";
 
-                Color btnColor = localItem.IsMuted ? Color.red : (localItem.Source != null && localItem.Source.isPlaying ? Color.green : Color.white);
+                Color btnColor = item.IsMuted ? Color.red : (item.Source != null && item.Source.isPlaying ? Color.green : Color.white);
 
                 Page itemPage = _audioListPage.CreatePage(buttonLabel, btnColor);
                 _audioItemSubPages.Add(itemPage);
 
-                itemPage.CreateFunction(localItem.IsMuted ? "Unmute Sound" : "Mute Sound", Color.yellow, new Action(() =>
+                itemPage.CreateFunction(item.IsMuted ? "Unmute Sound" : "Mute Sound", Color.yellow, new Action(() =>
                 {
-                    if (AudioSilencer.IsSourceValid(localItem.Source))
+                    if (AudioSilencer.IsSourceValid(item.Source))
                     {
-                        if (localItem.IsMuted)
+                        if (item.IsMuted)
                         {
-                            AudioSilencer.UnmuteSource(localItem.Source);
+                            AudioSilencer.UnmuteSource(item.Source);
                         }
                         else
                         {
-                            AudioSilencer.SilenceSource(localItem.Source, "Manual BoneMenu Mute");
+                            AudioSilencer.SilenceSource(item.Source, "Manual BoneMenu Mute");
                         }
                         RefreshAudioListPage();
                     }
                 }));
 
-                string blacklistCandidate = !string.IsNullOrEmpty(localItem.ClipName) && localItem.ClipName != "(stream / unknown)" && localItem.ClipName != "(no clip)"
-                    ? localItem.ClipName
-                    : localItem.ObjectName;
+                string blacklistCandidate = !string.IsNullOrEmpty(item.ClipName) && item.ClipName != "(stream / unknown)" && item.ClipName != "(no clip)"
+                    ? item.ClipName
+                    : item.ObjectName;
 
                 if (!string.IsNullOrEmpty(blacklistCandidate))
                 {
                     itemPage.CreateFunction($"Add '{blacklistCandidate}' to Blacklist", Color.red, new Action(() =>
                     {
                         ModConfig.AddToBlacklist(blacklistCandidate);
-                        if (AudioSilencer.IsSourceValid(localItem.Source))
+                        if (AudioSilencer.IsSourceValid(item.Source))
                         {
-                            AudioSilencer.SilenceSource(localItem.Source, "Added to blacklist");
+                            AudioSilencer.SilenceSource(item.Source, "Added to blacklist");
                         }
                         RefreshAudioListPage();
                         RefreshBlacklistPage();
                     }));
                 }
 
-                if (!string.IsNullOrEmpty(localItem.ObjectName))
+                if (!string.IsNullOrEmpty(item.ObjectName))
                 {
-                    itemPage.CreateFunction($"Object: {localItem.ObjectName}", Color.gray, new Action(() => { }));
+                    itemPage.CreateFunction($"Object: {item.ObjectName}", Color.gray, new Action(() => { }));
                 }
 
-                if (localItem.Duration > 0)
+                if (item.Duration > 0)
                 {
-                    itemPage.CreateFunction($"Length: {Math.Round(localItem.Duration, 1)}s", Color.gray, new Action(() => { }));
+                    itemPage.CreateFunction($"Length: {Math.Round(item.Duration, 1)}s", Color.gray, new Action(() => { }));
                 }
             }
         }
@@ -232,13 +230,12 @@ namespace MapCopyrightSilencer
 
             foreach (string kw in sortedKeywords)
             {
-                string localKeyword = kw;
-                Page itemPage = _blacklistPage.CreatePage(localKeyword, Color.white);
+                Page itemPage = _blacklistPage.CreatePage(kw, Color.white);
                 _blacklistItemSubPages.Add(itemPage);
 
-                itemPage.CreateFunction($"Remove '{localKeyword}' From Blacklist", Color.red, new Action(() =>
+                itemPage.CreateFunction($"Remove '{kw}' From Blacklist", Color.red, new Action(() =>
                 {
-                    ModConfig.RemoveFromBlacklist(localKeyword);
+                    ModConfig.RemoveFromBlacklist(kw);
                     RefreshBlacklistPage();
                     AudioSilencer.SweepScene();
                     RefreshAudioListPage();
